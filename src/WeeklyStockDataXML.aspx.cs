@@ -3,6 +3,7 @@ using System.Data;
 using System.Globalization;
 using System.Web;
 using System.Web.Security;
+using System.Web.Profile;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
@@ -85,6 +86,8 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
                     CancelDocument();
                     break;
                 case "pageChange":
+                    GetWeeklyStockCountColumn();
+                    GetWeeklyStockData(new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1), DateTime.Now);
                     GenerateXMLData();
                     break;
                 case "updateStockCount":

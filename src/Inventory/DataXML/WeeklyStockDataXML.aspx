@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Inventory_DataXML_WeeklyStockDataXML" %>
