@@ -290,6 +290,12 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
             Response.Write("{\"save\":\"1\", \"documentId\":\"" + stockCountMaterial.DocumentId + 
                             "\", \"shopId\":\"" + stockCountMaterial.ShopId + "\"}");
         }
+        else
+        {
+            Response.Clear();
+            Response.ContentType = "application/json";
+            Response.Write("{\"save\":\"0\"}");
+        }
     }
 
     protected void UpdateStockCount()
@@ -344,7 +350,7 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
         }
     }
 
-    protected void SaveStockCountMaterial()
+    protected bool SaveStockCountMaterial()
     {
         string autoCount = "0";
         try
@@ -393,7 +399,9 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
             Response.Write("{\"save\":\"0\", " +
                             "\"mesg\":\"Error! ไม่สามารถทำการบันทึกข้อมูลได้\", " +
                             "\"logPath\":\"" + "../../LogFiles/WeeklyStockDataXML.txt" + "\"}");
+            return false;
         }
+        return true;
     } 
     protected void LoadData()
     {
@@ -457,8 +465,10 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
 
                             if (dtStockCountData.Rows.Count > 0)
                             {
-                                SaveStockCountMaterial();
-                                LoadData();
+                                if (SaveStockCountMaterial())
+                                {
+                                    LoadData();
+                                }
                             }
                             else
                             {

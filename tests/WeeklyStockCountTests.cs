@@ -96,8 +96,9 @@ public class WeeklyStockCountTests
     }
 
     [Fact]
-    public void Load_OpensNoCount_OffTheCountDaysOrWithoutThisMonthsCarryForward()
+    public void Load_OpensNoCount_OffTheCountDaysOrWithoutThisMonthsCarryForwardOrWhenItCannotBeSaved()
     {
+        Assert.Equal("0", Ask("load&remark=" + new string('r', 501))["save"]);
         SetCountDays((Today + 1) % 7 + "," + (Today + 2) % 7);
         Assert.Equal(0, Ask("load")["weeklyCount"]);
         SetCountDays(Today.ToString());
@@ -128,7 +129,7 @@ public class WeeklyStockCountTests
         Assert.Equal(documentId.ToString(), json["documentId"]);
         Assert.Equal("1", json["shopId"]);
         Assert.Equal("shelf two", Ask("load")["remark"]);
-        Assert.Null(Ask("save&documentId=" + (documentId + 1) + "&remark=x"));
+        Assert.Equal("0", Ask("save&documentId=" + (documentId + 1) + "&remark=x")["save"]);
     }
 
     [Fact]
