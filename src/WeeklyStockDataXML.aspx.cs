@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 using System.Web;
 using System.Web.Security;
-using System.Web.Profile;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
@@ -27,14 +26,6 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
     DataTable dtStockCountData = new DataTable();
     int langId = 1;
     IFormatProvider dateProvider = System.Globalization.CultureInfo.InvariantCulture;
-    protected DefaultProfile Profile
-    {
-        get { return (DefaultProfile)this.Context.Profile; }
-    }
-    protected HttpApplication ApplicationInstance
-    {
-        get { return this.Context.ApplicationInstance; }
-    }
 
     private CultureInfo culture;
     private FormatClass formatClass = new FormatClass();
