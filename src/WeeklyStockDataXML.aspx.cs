@@ -540,11 +540,11 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
             sb.Append("\"rows\":[");
             for (int i = 0; i <= dtStockCountData.Rows.Count - 1; i++)
             {
-                decimal convertSummaryToBahtUnit = 0;
-                string strConvertSummaryToBahtUnit = "";
-                decimal convertSummaryToBachUnit = Convert.ToDecimal(dtStockCountData.Rows[i]["Summary"]);
-                convertSummaryToBahtUnit = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");
-                strConvertSummaryToBahtUnit = convertSummaryToBahtUnit.ToString(formatClass.MaterialQtyFormat, culture);
+                decimal summaryInStockCountUnit = 0;
+                string strSummaryInStockCountUnit = "";
+                decimal summaryInSmallUnit = Convert.ToDecimal(dtStockCountData.Rows[i]["Summary"]);
+                summaryInStockCountUnit = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");
+                strSummaryInStockCountUnit = summaryInStockCountUnit.ToString(formatClass.MaterialQtyFormat, culture);
 
                 sb.Append("{");
                 sb.Append("\"id\":\"" + (i + 1) + "\",");
@@ -554,10 +554,10 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
                 sb.Append("\"mname\":\"" + dtStockCountData.Rows[i]["MaterialName"].ToString().
                                         Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim()
                                         + "\",");
-                sb.Append("\"summary\":\"" + convertSummaryToBahtUnit.ToString(formatClass.MaterialQtyFormat, culture) + "\",");               
-                sb.Append("\"unitSmallAmount\":\"" + convertSummaryToBachUnit.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
-                sb.Append("\"mcountremain\":\"" + strConvertSummaryToBahtUnit + "\",");
-                sb.Append("\"mcountamount\":\"" + strConvertSummaryToBahtUnit + "\",");
+                sb.Append("\"summary\":\"" + summaryInStockCountUnit.ToString(formatClass.MaterialQtyFormat, culture) + "\",");               
+                sb.Append("\"unitSmallAmount\":\"" + summaryInSmallUnit.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
+                sb.Append("\"mcountremain\":\"" + strSummaryInStockCountUnit + "\",");
+                sb.Append("\"mcountamount\":\"" + strSummaryInStockCountUnit + "\",");
                 sb.Append("\"mdiffdisplay\":\"\",");
                 sb.Append("\"mdiff\":\"\",");
                 sb.Append("\"munit\":\"" + dtStockCountData.Rows[i]["StockCountUnitName"].ToString().
