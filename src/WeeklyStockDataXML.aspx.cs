@@ -374,17 +374,17 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
 
         WeeklyStockCheckEndday checkTransfer = new WeeklyStockCheckEndday(conn, invId, (int)StockCountType.Weekly);
 
-        StockCountWeekly stockCountDaily = new StockCountWeekly(conn, invId);
+        StockCountWeekly stockCountWeekly = new StockCountWeekly(conn, invId);
 
-        stockCountDaily.CheckDailyDocIsApprove(dbUtil, conn);
-        stockCountDaily.Remark = optRemark;
+        stockCountWeekly.CheckDailyDocIsApprove(dbUtil, conn);
+        stockCountWeekly.Remark = optRemark;
 
-        stockCountDaily.DocumentId = stockCountDaily.DocumentId;
-        if (!stockCountDaily.SaveCountData(dbUtil, conn, Convert.ToInt32(staffId), materialList))
+        stockCountWeekly.DocumentId = stockCountWeekly.DocumentId;
+        if (!stockCountWeekly.SaveCountData(dbUtil, conn, Convert.ToInt32(staffId), materialList))
         {
             LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles/"), "WeeklyStockDataXML.aspx",
                     "SaveCountData",
-                    stockCountDaily.RefResultText);
+                    stockCountWeekly.RefResultText);
             Response.Clear();
             Response.ContentType = "application/json";
             Response.Write("{\"save\":\"0\", " +
