@@ -636,11 +636,11 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
                 sb.Append("\"mname\":\"" + materialList[i].MaterialName.ToString().
                                             Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim()
                                             + "\",");
-                sb.Append("\"summary\":\"" + Convert.ToDecimal(materialList[i].ProductDiscountAmount).ToString(formatClass.MaterialQtyFormat, 
+                sb.Append("\"summary\":\"" + Convert.ToDecimal(materialList[i].MaterialCurrAmount).ToString(formatClass.MaterialQtyFormat, 
                             culture) + "\",");
                 sb.Append("\"unitSmallAmount\":\"" + Convert.ToDecimal(materialList[i].UnitSmallAmount).ToString(formatClass.MaterialQtyFormat,
                             culture) + "\",");
-                sb.Append("\"mcountremain\":\"" + Convert.ToDecimal(materialList[i].ProductDiscountAmount).ToString(
+                sb.Append("\"mcountremain\":\"" + Convert.ToDecimal(materialList[i].MaterialCurrAmount).ToString(
                                             formatClass.MaterialQtyFormat, culture) + "\",");
                 sb.Append("\"mcountamount\":\"" + countAmount + "\",");
                 sb.Append("\"mdiffdisplay\":\"" + diffDisplay + "\",");

@@ -23,7 +23,6 @@ namespace InventoryStockCount
         public int MaterialUnitSmallId { get; set; }
         public decimal MaterialAmount { get; set; }
         public decimal MaterialCurrAmount { get; set; }
-        public decimal ProductDiscountAmount { get; set; }
         public decimal DiffAmount { get; set; }
         public decimal UnitSmallAmount { get; set; }
 
@@ -50,11 +49,11 @@ namespace InventoryStockCount
                 material.MaterialUnitLargeId = Convert.ToInt32(row["UnitLargeID"]);
                 material.MaterialUnitSmallId = Convert.ToInt32(row["UnitSmallID"]);
                 material.MaterialAmount = Convert.ToDecimal(row["ProductAmount"]);
-                material.ProductDiscountAmount = Convert.ToDecimal(row["CurrentAmount"]);
+                material.MaterialCurrAmount = Convert.ToDecimal(row["CurrentAmount"]);
                 material.unitLargeRatio = Convert.ToDecimal(row["UnitLargeRatio"]);
                 if (material.MaterialAmount >= 0)
                 {
-                    material.DiffAmount = material.MaterialAmount - material.ProductDiscountAmount;
+                    material.DiffAmount = material.MaterialAmount - material.MaterialCurrAmount;
                     material.UnitSmallAmount = material.MaterialAmount * material.unitLargeRatio;
                 }
                 materials.Add(material);
