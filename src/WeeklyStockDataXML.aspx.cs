@@ -313,7 +313,7 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
         if (result)
         {
             string diffAmount = 0.ToString(formatClass.MaterialQtyFormat, culture);
-            decimal diffStockCount = Convert.ToDecimal(countAmount) - Convert.ToDecimal(summaryAmount);
+            decimal diffStockCount = countAmount - summaryAmount;
 
             if (diffStockCount < 0)
             {
@@ -379,8 +379,7 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
         stockCountWeekly.CheckDailyDocIsApprove(dbUtil, conn);
         stockCountWeekly.Remark = optRemark;
 
-        stockCountWeekly.DocumentId = stockCountWeekly.DocumentId;
-        if (!stockCountWeekly.SaveCountData(dbUtil, conn, Convert.ToInt32(staffId), materialList))
+        if (!stockCountWeekly.SaveCountData(dbUtil, conn, staffId, materialList))
         {
             LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles/"), "WeeklyStockDataXML.aspx",
                     "SaveCountData",
@@ -424,9 +423,7 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
             dateFrom = new DateTime(nowDate.Year, System.DateTime.Now.Month, 1);
             dateTo = thisDate;
 
-            bool isTransferDateInspection = isTransferalDay;
-
-            if (isTransferDateInspection)
+            if (isTransferalDay)
             {
                 if (checkDate.Month == checkStockCount.DocumentDate.Month)
                 {
@@ -616,36 +613,32 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
                 {
                     if (materialList[i].DiffAmount > 0)
                     {
-                        string positiveSymbol = "+";
-                        diffAmount = materialList[i].DiffAmount;
-                        diffDisplay = positiveSymbol + diffAmount.ToString(formatClass.MaterialQtyFormat, culture);
+                        diffDisplay = "+" + diffAmount.ToString(formatClass.MaterialQtyFormat, culture);
                     }
                     else if (materialList[i].DiffAmount < 0)
                     {
-                        string negativeSymbolStart = "<span>";
-                        diffAmount = materialList[i].DiffAmount;
-                        diffDisplay = negativeSymbolStart + diffAmount.ToString(formatClass.MaterialQtyFormat, culture) + "</span>";
+                        diffDisplay = "<span>" + diffAmount.ToString(formatClass.MaterialQtyFormat, culture) + "</span>";
                     }
                 }
 
                 sb.Append("{");
                 sb.Append("\"id\":" + (i + 1) + ",");
-                sb.Append("\"mcode\": \"" + materialList[i].MaterialCode.ToString().
+                sb.Append("\"mcode\": \"" + materialList[i].MaterialCode.
                                             Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim()
                                             + "\",");
-                sb.Append("\"mname\":\"" + materialList[i].MaterialName.ToString().
+                sb.Append("\"mname\":\"" + materialList[i].MaterialName.
                                             Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim()
                                             + "\",");
-                sb.Append("\"summary\":\"" + Convert.ToDecimal(materialList[i].MaterialCurrAmount).ToString(formatClass.MaterialQtyFormat, 
+                sb.Append("\"summary\":\"" + materialList[i].MaterialCurrAmount.ToString(formatClass.MaterialQtyFormat, 
                             culture) + "\",");
-                sb.Append("\"unitSmallAmount\":\"" + Convert.ToDecimal(materialList[i].UnitSmallAmount).ToString(formatClass.MaterialQtyFormat,
+                sb.Append("\"unitSmallAmount\":\"" + materialList[i].UnitSmallAmount.ToString(formatClass.MaterialQtyFormat,
                             culture) + "\",");
-                sb.Append("\"mcountremain\":\"" + Convert.ToDecimal(materialList[i].MaterialCurrAmount).ToString(
+                sb.Append("\"mcountremain\":\"" + materialList[i].MaterialCurrAmount.ToString(
                                             formatClass.MaterialQtyFormat, culture) + "\",");
                 sb.Append("\"mcountamount\":\"" + countAmount + "\",");
                 sb.Append("\"mdiffdisplay\":\"" + diffDisplay + "\",");
                 sb.Append("\"mdiff\":\"" + materialList[i].DiffAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
-                sb.Append("\"munit\":\"" + materialList[i].MaterialUnitName.ToString().
+                sb.Append("\"munit\":\"" + materialList[i].MaterialUnitName.
                                             Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim()
                                             + "\",");
                 sb.Append("\"mcostperunit\":\"\",");
@@ -688,11 +681,11 @@ public partial class Inventory_DataXML_WeeklyStockDataXML : System.Web.UI.Page
 
             for (int i = 0; i <= stockCountHistoryList.Count - 1; i++)
             {
-                if (stockCountHistoryList[i].DocumentStatus.ToString() == ((int)DocumentStatus.Reserve).ToString())//1
+                if (stockCountHistoryList[i].DocumentStatus == (int)DocumentStatus.Reserve)//1
                     status = "1";
-                else if (stockCountHistoryList[i].DocumentStatus.ToString() == ((int)DocumentStatus.Approve).ToString())//2
+                else if (stockCountHistoryList[i].DocumentStatus == (int)DocumentStatus.Approve)//2
                     status = "2";
-                else if (stockCountHistoryList[i].DocumentStatus.ToString() == ((int)DocumentStatus.System).ToString())//99
+                else if (stockCountHistoryList[i].DocumentStatus == (int)DocumentStatus.System)//99
                     status = "99";
 
                 string displayApproveDate;
